@@ -1,0 +1,7 @@
+namespace TeldeVo.Gui.Models;
+
+public enum TargetApp
+{
+    InsightLab,
+    TalnoLia
+}
