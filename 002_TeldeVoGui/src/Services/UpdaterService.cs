@@ -182,14 +182,19 @@ namespace TeldeVo.Gui.Services
             }
             catch (Exception)
             {
+                ShowDownloadFailed();
+                return null;
+            }
+
+            // A method of its own, so compiling this one loads no WPF assembly until a download fails.
+            static void ShowDownloadFailed()
+            {
                 MessageBox.Show(
                     StringTable.DownloadFailedMessage(),
                     StringTable.DownloadFailedCaption(),
                     MessageBoxButton.OK,
                     MessageBoxImage.Error
                 );
-
-                return null;
             }
         }
 
