@@ -12,6 +12,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using ExceptionEventArgs = TalnoLia.Events.ExceptionEventArgs;
 
 namespace TalnoLia {
   /// <summary>
@@ -135,6 +136,7 @@ namespace TalnoLia {
           SystemContainer.Instance.LimitedBandwidthDetected += new EventHandler<LimitedBandwidthEventArgs>(SystemContainer_LimitedBandwidthDetected);
           SystemContainer.Instance.SoftwareUpdateAvailable += new EventHandler<SoftwareUpdateEventArgs>(SystemContainer_SoftwareUpdateDetected);
           SystemContainer.Instance.UDPConnectionSettingsChangeEvent += new EventHandler<UDPConnectionNativeUserEvent>(SystemContainer_UserTrackingSettingsChangeEvent);
+          SystemContainer.Instance.EyeImageChangeDetected += new EventHandler<EyeImageEventArgs>(SystemContainer_EyeImageChangeDectected);
 
           // The device callbacks are registered before InitDevice, so events raised while the
           // device starts have a receiver.
@@ -191,13 +193,13 @@ namespace TalnoLia {
       switch (e.DisplayGeometryProperties.Tag) {
 
         case DisplayChangeEventTag.Init:
-        case DisplayChangeEventTag.Update:
+        case DisplayChangeEventTag.Display:
           // DisplayPrimaryIndex must be a valid index into DisplaySettingsList. Device and display
           // change tags leave the window where it is.
           UpdateDisplayChangeGeometryUI(e.DisplayGeometryProperties.DisplaySettingsList[e.DisplayGeometryProperties.DisplayPrimaryIndex].CustomGeometry);
           break;
-        case DisplayChangeEventTag.DeviceChanged:
-        case DisplayChangeEventTag.DisplayChanged:
+        case DisplayChangeEventTag.Index:
+        case DisplayChangeEventTag.Geometry:
           break;
         default:
           break;
@@ -364,7 +366,7 @@ namespace TalnoLia {
             BottomLeftToCenterAnimation((double)calibrationSettingsUserControl.GetValue(Canvas.TopProperty), this.currentUserControl, calibrationSettingsUserControl);
           }
           if (this.currentUserControl == chartUserControl) {
-            BottomLeftToCenterAnimation((double)calibrationSettingsUserControl.GetValue(Canvas.TopProperty), this.currentUserControl, chartUserControl);
+            BottomLeftToCenterAnimation((double)calibrationSettingsUserControl.GetValue(Canvas.TopProperty), this.currentUserControl, calibrationSettingsUserControl);
           }
 
           bottomRightField.Style = (Application.Current.Resources[Properties.Resources.styleDataDisabled] as Style);

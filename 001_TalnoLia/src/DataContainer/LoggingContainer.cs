@@ -1,5 +1,5 @@
 using TalnoLia.API;
-using TalnoLia.API.ELRuntimeAPIDataStructures;
+using static TalnoLia.API.ELRuntimeAPIDataStructures;
 using TalnoLia.Events;
 using TalnoLia.Helper;
 using System;

@@ -71,5 +71,347 @@ namespace TalnoLia.Properties {
         return ResourceManager.GetString("systemContainer_updatingMessage", resourceCulture);
       }
     }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die pack://application:,,,/src/Resources/trayConnected.ico ähnelt.
+    /// </summary>
+    internal static string bitmapConnected {
+      get {
+        return ResourceManager.GetString("bitmapConnected", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die pack://application:,,,/src/Resources/trayDisconnected.ico ähnelt.
+    /// </summary>
+    internal static string bitmapDisconnected {
+      get {
+        return ResourceManager.GetString("bitmapDisconnected", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die pack://application:,,,/src/Resources/trayOperational.ico ähnelt.
+    /// </summary>
+    internal static string bitmapOperational {
+      get {
+        return ResourceManager.GetString("bitmapOperational", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Demo device ähnelt.
+    /// </summary>
+    internal static string calibration_demo {
+      get {
+        return ResourceManager.GetString("calibration_demo", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Standard device ähnelt.
+    /// </summary>
+    internal static string calibration_noDemo {
+      get {
+        return ResourceManager.GetString("calibration_noDemo", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Remote setup ähnelt.
+    /// </summary>
+    internal static string calibration_remoteTooltip {
+      get {
+        return ResourceManager.GetString("calibration_remoteTooltip", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Gaze overlay shown ähnelt.
+    /// </summary>
+    internal static string connectivityStateActive {
+      get {
+        return ResourceManager.GetString("connectivityStateActive", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Unknown calibration state:  ähnelt.
+    /// </summary>
+    internal static string exceptionCallbackTag {
+      get {
+        return ResourceManager.GetString("exceptionCallbackTag", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Unknown device information tag:  ähnelt.
+    /// </summary>
+    internal static string exceptionDeviceInformationTag {
+      get {
+        return ResourceManager.GetString("exceptionDeviceInformationTag", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Unknown main window animation:  ähnelt.
+    /// </summary>
+    internal static string exceptionMainWindowAnimationTag {
+      get {
+        return ResourceManager.GetString("exceptionMainWindowAnimationTag", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Exit ähnelt.
+    /// </summary>
+    internal static string menuItemExitHeader {
+      get {
+        return ResourceManager.GetString("menuItemExitHeader", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Open ähnelt.
+    /// </summary>
+    internal static string menuItemOpenUIHeader {
+      get {
+        return ResourceManager.GetString("menuItemOpenUIHeader", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Calibration {0}: {1} left and {2} right points accepted on {3} ähnelt.
+    /// </summary>
+    internal static string status_calibrationState {
+      get {
+        return ResourceManager.GetString("status_calibrationState", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Tracking ähnelt.
+    /// </summary>
+    internal static string status_connected {
+      get {
+        return ResourceManager.GetString("status_connected", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die No device ähnelt.
+    /// </summary>
+    internal static string status_disconnected {
+      get {
+        return ResourceManager.GetString("status_disconnected", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die License expired ähnelt.
+    /// </summary>
+    internal static string status_expired {
+      get {
+        return ResourceManager.GetString("status_expired", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die License expired {0} days ago ähnelt.
+    /// </summary>
+    internal static string status_licenseOverdue {
+      get {
+        return ResourceManager.GetString("status_licenseOverdue", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die {0} {1} ähnelt.
+    /// </summary>
+    internal static string status_licenseType {
+      get {
+        return ResourceManager.GetString("status_licenseType", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die License valid for {0} more days ähnelt.
+    /// </summary>
+    internal static string status_licenseValidity {
+      get {
+        return ResourceManager.GetString("status_licenseValidity", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Please contact support to renew the license. ähnelt.
+    /// </summary>
+    internal static string status_licenseValidityExport {
+      get {
+        return ResourceManager.GetString("status_licenseValidityExport", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Limited bandwidth: not every sampling rate is available ähnelt.
+    /// </summary>
+    internal static string status_limitedBandwidthTooltip {
+      get {
+        return ResourceManager.GetString("status_limitedBandwidthTooltip", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Not calibrated ähnelt.
+    /// </summary>
+    internal static string status_noCalibration {
+      get {
+        return ResourceManager.GetString("status_noCalibration", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die No license ähnelt.
+    /// </summary>
+    internal static string status_noLicense {
+      get {
+        return ResourceManager.GetString("status_noLicense", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Ready ähnelt.
+    /// </summary>
+    internal static string status_operational {
+      get {
+        return ResourceManager.GetString("status_operational", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Restart tracking to use the new connection settings ähnelt.
+    /// </summary>
+    internal static string status_restartToLoad {
+      get {
+        return ResourceManager.GetString("status_restartToLoad", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Tracking at {0} Hz ähnelt.
+    /// </summary>
+    internal static string status_samplingRate {
+      get {
+        return ResourceManager.GetString("status_samplingRate", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Server outdated ähnelt.
+    /// </summary>
+    internal static string status_serverOutdated {
+      get {
+        return ResourceManager.GetString("status_serverOutdated", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Please update the server software. ähnelt.
+    /// </summary>
+    internal static string status_serverOutdatedExport {
+      get {
+        return ResourceManager.GetString("status_serverOutdatedExport", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Update available ähnelt.
+    /// </summary>
+    internal static string status_softwareUpdateAvailable {
+      get {
+        return ResourceManager.GetString("status_softwareUpdateAvailable", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Firmware {1}.{2} is available.{0}Open the information page to update. ähnelt.
+    /// </summary>
+    internal static string status_softwareUpdateAvailableTooltip {
+      get {
+        return ResourceManager.GetString("status_softwareUpdateAvailableTooltip", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die A software update is available. ähnelt.
+    /// </summary>
+    internal static string status_validationError {
+      get {
+        return ResourceManager.GetString("status_validationError", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die StyleData ähnelt.
+    /// </summary>
+    internal static string styleData {
+      get {
+        return ResourceManager.GetString("styleData", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die StyleDataDisabled ähnelt.
+    /// </summary>
+    internal static string styleDataDisabled {
+      get {
+        return ResourceManager.GetString("styleDataDisabled", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Gaze overlay hidden ähnelt.
+    /// </summary>
+    internal static string trackingStateDisabled {
+      get {
+        return ResourceManager.GetString("trackingStateDisabled", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die The firmware of the eye tracker has been updated. ähnelt.
+    /// </summary>
+    internal static string update_firmwareDone {
+      get {
+        return ResourceManager.GetString("update_firmwareDone", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die The sampling settings have been written to the eye tracker. ähnelt.
+    /// </summary>
+    internal static string update_eepromDone {
+      get {
+        return ResourceManager.GetString("update_eepromDone", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die The eye tracker runtime answered with error code {0}. ähnelt.
+    /// </summary>
+    internal static string update_failed {
+      get {
+        return ResourceManager.GetString("update_failed", resourceCulture);
+      }
+    }
+    
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Installed version: {1}{0}Latest version: {2} ähnelt.
+    /// </summary>
+    internal static string update_softwareVersions {
+      get {
+        return ResourceManager.GetString("update_softwareVersions", resourceCulture);
+      }
+    }
   }
 }

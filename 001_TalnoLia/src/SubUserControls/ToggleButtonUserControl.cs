@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using ExceptionEventArgs = TalnoLia.Events.ExceptionEventArgs;
 
 namespace TalnoLia.SubUserControls
 {

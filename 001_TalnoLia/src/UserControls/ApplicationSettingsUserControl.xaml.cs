@@ -9,6 +9,7 @@ using TalnoLia.DataContainer;
 using TalnoLia.Events;
 using TalnoLia.Helper;
 using static System.Math;
+using ExceptionEventArgs = TalnoLia.Events.ExceptionEventArgs;
 
 namespace TalnoLia.UserControls
 {
@@ -130,7 +131,7 @@ namespace TalnoLia.UserControls
         {
             switch (deviceInformationListEventArgs.Tag)
             {
-                case DeviceInformationEventTag.Default:
+                case DeviceInformationEventTag.Init:
                     // The handler is detached so that clearing and refilling the list does not
                     // report a selection back to the system as a user choice.
                     comboBoxSamplingRate.SelectionChangedSystemEvent -= ComboBoxSamplingRate_SelectionChangedCallback;
@@ -203,7 +204,8 @@ namespace TalnoLia.UserControls
                     }
 
                     break;
-                case DeviceInformationEventTag.Disconnected:
+                case DeviceInformationEventTag.InitUnlicensed:
+                case DeviceInformationEventTag.Deinit:
                     // The result is null if the resource is missing or is not a Brush.
                     Brush brush =
                         Application.Current.Resources[Strings.res_ForegroundDisabledBrush] as Brush;
@@ -438,11 +440,12 @@ namespace TalnoLia.UserControls
 
         void Instance_DisplayChangeDetectedCallback_NoCrossThreadCall(DisplayGeometryListEventArgs e)
         {
-            // Only these four tags rebuild the display list. Any other tag is reported through the
+            // Only these five tags rebuild the display list. Any other tag is reported through the
             // exception event and changes nothing.
-            if (e.DisplayGeometryProperties.Tag == DisplayChangeEventTag.Location ||
-                e.DisplayGeometryProperties.Tag == DisplayChangeEventTag.Addition ||
-                e.DisplayGeometryProperties.Tag == DisplayChangeEventTag.Removal ||
+            if (e.DisplayGeometryProperties.Tag == DisplayChangeEventTag.Init ||
+                e.DisplayGeometryProperties.Tag == DisplayChangeEventTag.Display ||
+                e.DisplayGeometryProperties.Tag == DisplayChangeEventTag.Reset ||
+                e.DisplayGeometryProperties.Tag == DisplayChangeEventTag.Index ||
                 e.DisplayGeometryProperties.Tag == DisplayChangeEventTag.Runtime)
             {
                 displayGeometryListEventArgs = e;

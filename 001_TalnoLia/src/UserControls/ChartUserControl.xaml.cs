@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Timers;
 using TalnoLia.Helper;
-using TalnoLia.Resources;
 
 namespace TalnoLia.UserControls
 {

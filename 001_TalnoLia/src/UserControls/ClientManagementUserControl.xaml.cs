@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using TalnoLia.DataContainer;
 using TalnoLia.API;
 using TalnoLia.Helper;
-using TalnoLia.Resources;
 
 namespace TalnoLia.UserControls
 {

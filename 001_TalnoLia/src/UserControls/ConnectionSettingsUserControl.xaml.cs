@@ -7,10 +7,10 @@ using TalnoLia.Events;
 using System.Windows.Threading;
 using TalnoLia.Helper;
 using TalnoLia.DataContainer;
-using TalnoLia.Resources;
 
 namespace TalnoLia.UserControls
 {
+    using Settings = Properties.Settings;
     public partial class ConnectionSettingsUserControl : UserControl
     {
         /// <summary>
@@ -39,7 +39,7 @@ namespace TalnoLia.UserControls
             switch (e.Tag)
             {
                 case UDPCommunicationEventTag.Init:
-                case UDPCommunicationEventTag.Reset:
+                case UDPCommunicationEventTag.Loaded:
                     ConnectionSettingsChangedHandler(e);
                     break;
                 default:
