@@ -389,7 +389,7 @@ namespace TalnoLia.API
             }
         }
 
-        private static double? ValidOrNull(double value) => value == ELRuntimeAPI.getELInvalidDouble() ? (double?)null : value;
+        internal static double? ValidOrNull(double value) => value == ELRuntimeAPI.getELInvalidDouble() ? (double?)null : value;
 
         #endregion
     }

@@ -276,6 +276,11 @@ namespace TalnoLia.DataContainer
                     }
                 }
                 DeviceInformationChangeDetected?.Invoke(this, e);
+                if (displayList != null && e.InitializedDevice)
+                {
+                    // The device's placement changes the default geometry the runtime works with.
+                    HandCurrentGeometryToRuntime();
+                }
                 if (methodIndex >= 0 && e.InitializedDevice)
                 {
                     ELRuntimeApiHandler.Instance.SetCalibrationMethod(e.CalibrationMethod);
@@ -309,8 +314,8 @@ namespace TalnoLia.DataContainer
                         CalibrationArea = display.DefaultGeometry.CalibrationArea,
                         Resolution = e.Resolution,
                         PhysicalSize = e.PhysicalSize,
-                        Height = e.mmTrackerBelowScreen,
-                        Depth = e.mmTrackerInFrontOfScreen,
+                        Height = ELRuntimeApiHandler.ValidOrNull(e.mmTrackerBelowScreen),
+                        Depth = ELRuntimeApiHandler.ValidOrNull(e.mmTrackerInFrontOfScreen),
                         Angle = display.CustomGeometry.Angle,
                         Inch = Math.Sqrt(e.PhysicalSize.Width * e.PhysicalSize.Width + e.PhysicalSize.Height * e.PhysicalSize.Height) / 25.4
                     };
