@@ -208,9 +208,13 @@ namespace Tests
             SC.ResetSettings();
             SC.DisplayNativEventCallback(null, Screens());
             using var calls = RuntimeCalls();
+            using var shown = Displays(SC);
             Api.DeviceEventCallback(ELRuntimeAPI.DeviceState.Ready, Device(productType, reported));
             DisplayCameraPositionGeometry g = SC.GetCurrentGeometry();
             Assert.Equal((height, depth, angle), (g.Height, g.Depth, g.Angle));
+            DisplayGeometryProperties p = Assert.Single(shown.Items).DisplayGeometryProperties; // the pages get the device's defaults
+            DisplayCameraPositionGeometry d = p.DisplaySettingsList[p.DisplayIndex].DefaultGeometry;
+            Assert.Equal((DisplayChangeEventTag.Runtime, height, depth, angle), (p.Tag, d.Height, d.Depth, d.Angle));
             Assert.Equal(new[] { height, depth, angle }.Select(v => v.ToString()), Assert.Single(Params(calls, "setScreenConfig")).Skip(3));
         }
 

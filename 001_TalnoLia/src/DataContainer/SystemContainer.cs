@@ -267,15 +267,21 @@ namespace TalnoLia.DataContainer
                     e.SamplingRate = e.SamplingRateList[rateIndex];
                     e.SamplingRateIndex = rateIndex;
                 }
+                DisplayGeometryListEventArgs args = null;
                 lock (stateLock)
                 {
                     deviceInformation = e;
                     if (displayList != null)
                     {
-                        BuildDisplayGeometry(displayGeometry.DisplayGeometryProperties.Tag);
+                        args = BuildDisplayGeometry(DisplayChangeEventTag.Runtime);
                     }
                 }
                 DeviceInformationChangeDetected?.Invoke(this, e);
+                if (args != null)
+                {
+                    // The pages get the device's default geometry.
+                    DisplayChangeDetected?.Invoke(this, args);
+                }
                 if (displayList != null && e.InitializedDevice)
                 {
                     // The device's placement changes the default geometry the runtime works with.

@@ -146,10 +146,11 @@ namespace TalnoLia.UserControls
                         // the first space.
                         comboBoxItem.Content = deviceInformationListEventArgs.SamplingRateList[i] + " Hz";
 
-                        // Only an entry equal to the device default gets selected. If none
-                        // matches, nothing is selected, and if several match, the last one wins.
+                        // Only an entry equal to the planned rate (the user's choice, else the
+                        // device default) gets selected. If none matches, nothing is selected,
+                        // and if several match, the last one wins.
                         if (deviceInformationListEventArgs.SamplingRateList[i] ==
-                            deviceInformationListEventArgs.SamplingRateDefault)
+                            deviceInformationListEventArgs.SamplingRate)
                         {
                             comboBoxSamplingRate.SelectedItem = comboBoxItem;
                         }
