@@ -56,10 +56,12 @@ namespace TalnoLia.Properties {
       }
     }
 
-    internal static System.Drawing.Bitmap calibration_glassesDemo {
+    /// <summary>
+    ///   Sucht eine lokalisierte Zeichenfolge, die Glasses setup ähnelt.
+    /// </summary>
+    internal static string calibration_glassesDemo {
       get {
-        object obj = ResourceManager.GetObject("calibration_glassesDemo", resourceCulture);
-        return ((System.Drawing.Bitmap)(obj));
+        return ResourceManager.GetString("calibration_glassesDemo", resourceCulture);
       }
     }
     
