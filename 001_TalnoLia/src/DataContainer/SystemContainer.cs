@@ -281,11 +281,11 @@ namespace TalnoLia.DataContainer
                 {
                     // The pages get the device's default geometry.
                     DisplayChangeDetected?.Invoke(this, args);
-                }
-                if (displayList != null && e.InitializedDevice)
-                {
-                    // The device's placement changes the default geometry the runtime works with.
-                    HandCurrentGeometryToRuntime();
+                    if (e.InitializedDevice)
+                    {
+                        // The device's placement changes the default geometry the runtime works with.
+                        HandCurrentGeometryToRuntime();
+                    }
                 }
                 if (methodIndex >= 0 && e.InitializedDevice)
                 {
