@@ -115,6 +115,14 @@ namespace TeldeVo.Gui
 
             try
             {
+                // A running instance, the snapshot copy among them, holds the mutex: its files are
+                // left alone, and the single-instance check then ends this launch.
+                if (Mutex.TryOpenExisting(CheckModeArgs.InstanceMutexName, out Mutex running))
+                {
+                    running.Dispose();
+                    return false;
+                }
+
                 if (Directory.Exists(tempDir))
                 {
                     // A failed delete is ignored; CopyDirectory then overwrites each file, so
