@@ -162,7 +162,8 @@ namespace TeldeVo.Gui
 
                 // インストーラを起動し、終了を待機
                 row.Status = Labels.StatusInstalling;
-                bool installSuccess = UpdaterService.RunInstallerAndWait(downloadedFile);
+                // The wait runs off the UI thread, so the window keeps drawing the status meanwhile.
+                bool installSuccess = await Task.Run(() => UpdaterService.RunInstallerAndWait(downloadedFile));
 
                 // This status is shown only briefly; the recheck below replaces it with the
                 // checking and then the final status.
