@@ -298,7 +298,7 @@ namespace TalnoLia.SubUserControls
         private void IPTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             var regex = new Regex("[^0-9]+"); //regex that matches disallowed text
-            e.Handled = !regex.IsMatch(e.Text);
+            e.Handled = regex.IsMatch(e.Text);
         }
 
         #endregion
