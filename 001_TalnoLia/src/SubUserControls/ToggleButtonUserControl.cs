@@ -160,9 +160,9 @@ namespace TalnoLia.SubUserControls
         private double _undisabledLeftPosition;
         private double _undisabledRightPosition;
         /// <summary>
-        /// One storyboard is reused for all slides. Completed handlers are added with += on each
-        /// slide and never removed, so every handler attached so far runs on each completion. Each
-        /// handler repaints only when IsEnabled and IsActive match its own state.
+        /// One storyboard is reused for all slides. Each slide attaches its Completed handler once,
+        /// so every kind of handler attached so far runs on each completion. Each handler repaints
+        /// only when IsEnabled and IsActive match its own state.
         /// </summary>
         private Storyboard _buttonStoryBoardDisable = new Storyboard();
         #endregion
@@ -367,6 +367,7 @@ namespace TalnoLia.SubUserControls
             _buttonStoryBoardDisable.Children.Add(anim);
             Storyboard.SetTargetProperty(anim, new PropertyPath(Canvas.LeftProperty));
             Storyboard.SetTargetName(anim, ToggleImage.Name);
+            _buttonStoryBoardDisable.Completed -= buttonStoryBoardDisabled;
             _buttonStoryBoardDisable.Completed += buttonStoryBoardDisabled;
             // The storyboard must be controllable so that Stop and SkipToFill with this control
             // can act on it. Passing this control also resolves the ToggleImage target name.
@@ -395,12 +396,13 @@ namespace TalnoLia.SubUserControls
             // Set button active status to be false
             IsActive = false;
 
+            // NaN means no slide has set Canvas.Left, and the canvas draws the ellipse at the left
+            // edge. The inactive colours are applied at once, with no slide. The position is read
+            // before Stop, which drops the position a finished slide holds.
+            double leftPos = (double)ToggleImage.GetValue(Canvas.LeftProperty);
             // Stop and clear current storyboard
             _buttonStoryBoardDisable.Stop(this);
             _buttonStoryBoardDisable.Children.Clear();
-            // NaN means no slide has set Canvas.Left, and the canvas draws the ellipse at the left
-            // edge. The inactive colours are applied at once, with no slide.
-            double leftPos = (double)ToggleImage.GetValue(Canvas.LeftProperty);
 
             // Perform storyboard animation only if the slider is actually moving
             if (double.IsNaN(leftPos))
@@ -426,6 +428,7 @@ namespace TalnoLia.SubUserControls
                 _buttonStoryBoardDisable.Children.Add(anim);
                 Storyboard.SetTargetProperty(anim, new PropertyPath(Canvas.LeftProperty));
                 Storyboard.SetTargetName(anim, ToggleImage.Name);
+                _buttonStoryBoardDisable.Completed -= buttonStoryBoardEnabled;
                 _buttonStoryBoardDisable.Completed += buttonStoryBoardEnabled;
                 _buttonStoryBoardDisable.Begin(this, true);
             }
@@ -473,6 +476,7 @@ namespace TalnoLia.SubUserControls
                 // IsActive is cleared before the slide starts. If Activate or Deactivate
                 // re-enables the control within the slide time, the completion handler leaves the
                 // colours alone.
+                _buttonStoryBoardDisable.Completed -= buttonStoryBoardSetButtonDeactivated;
                 _buttonStoryBoardDisable.Completed += buttonStoryBoardSetButtonDeactivated;
                 // Update that the button is not active
                 IsActive = false;
