@@ -200,7 +200,9 @@ namespace TalnoLia.UserControls
 
                         if (txtBxAngle.Text == Strings.txtbx_Height_preset)
                         {
+                            txtBxAngle.TextChanged -= DisplayGeometry_TextChangedCallback;
                             txtBxAngle.Text = deviceInformationListEventArgs.degAngle.ToString();
+                            txtBxAngle.TextChanged += DisplayGeometry_TextChangedCallback;
                         }
                     }
 
@@ -227,6 +229,7 @@ namespace TalnoLia.UserControls
                     {
                         txtBxHeight.TextChanged -= DisplayGeometry_TextChangedCallback;
                         txtBxDistance.TextChanged -= DisplayGeometry_TextChangedCallback;
+                        txtBxAngle.TextChanged -= DisplayGeometry_TextChangedCallback;
 
                         txtBxHeight.Text = Strings.txtbx_Height_preset;
                         txtBxDistance.Text = Strings.txtbx_Height_preset;
@@ -234,22 +237,31 @@ namespace TalnoLia.UserControls
 
                         txtBxHeight.TextChanged += DisplayGeometry_TextChangedCallback;
                         txtBxDistance.TextChanged += DisplayGeometry_TextChangedCallback;
+                        txtBxAngle.TextChanged += DisplayGeometry_TextChangedCallback;
                     }
                     else
                     {
+                        // Only boxes still showing the device values take the placeholder, so numbers
+                        // the user typed are kept.
                         if (txtBxHeight.Text == deviceInformationListEventArgs.mmBelowScreen?.ToString())
                         {
+                            txtBxHeight.TextChanged -= DisplayGeometry_TextChangedCallback;
                             txtBxHeight.Text = Strings.txtbx_Height_preset;
+                            txtBxHeight.TextChanged += DisplayGeometry_TextChangedCallback;
                         }
 
-                        if (txtBxDistance.Text != deviceInformationListEventArgs.mmInfrontScreen?.ToString())
+                        if (txtBxDistance.Text == deviceInformationListEventArgs.mmInfrontScreen?.ToString())
                         {
+                            txtBxDistance.TextChanged -= DisplayGeometry_TextChangedCallback;
                             txtBxDistance.Text = Strings.txtbx_Height_preset;
+                            txtBxDistance.TextChanged += DisplayGeometry_TextChangedCallback;
                         }
 
-                        if (txtBxAngle.Text != deviceInformationListEventArgs.degAngle?.ToString())
+                        if (txtBxAngle.Text == deviceInformationListEventArgs.degAngle?.ToString())
                         {
+                            txtBxAngle.TextChanged -= DisplayGeometry_TextChangedCallback;
                             txtBxAngle.Text = Strings.txtbx_Height_preset;
+                            txtBxAngle.TextChanged += DisplayGeometry_TextChangedCallback;
                         }
                     }
 
