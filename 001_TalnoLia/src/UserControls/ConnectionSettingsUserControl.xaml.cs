@@ -15,7 +15,7 @@ namespace TalnoLia.UserControls
     {
         /// <summary>
         /// Baseline for ApplyChanges. Set by LoadASettings(e) on Init or Reset, and updated after
-        /// each submitted change.
+        /// each submitted change, which creates it when neither came first.
         /// </summary>
         private UDPConnectionNativeUserEvent ConnectionSettingsAtStart = null;
         public event EventHandler<ExceptionEventArgs> SystemExceptionEvent;
@@ -129,8 +129,9 @@ namespace TalnoLia.UserControls
                 };
 
                 
-                // check if settings have changed
-                if (ConnectionSettingsAtStart.ListenIP == connectionSettings.ListenIP &&
+                // check if settings have changed; with no baseline yet, they count as changed
+                if (ConnectionSettingsAtStart != null &&
+                   ConnectionSettingsAtStart.ListenIP == connectionSettings.ListenIP &&
                    ConnectionSettingsAtStart.ListenPort == connectionSettings.ListenPort &&
                    ConnectionSettingsAtStart.SendIP == connectionSettings.SendIP &&
                    ConnectionSettingsAtStart.SendPort == connectionSettings.SendPort) { return; }
@@ -138,6 +139,7 @@ namespace TalnoLia.UserControls
                 
                 // The baseline is updated before raising, so pressing Apply again with the same
                 // values is a no-op.
+                ConnectionSettingsAtStart = ConnectionSettingsAtStart ?? new UDPConnectionNativeUserEvent();
                 ConnectionSettingsAtStart.ListenIP = connectionSettings.ListenIP;
                 ConnectionSettingsAtStart.ListenPort = connectionSettings.ListenPort;
                 ConnectionSettingsAtStart.SendIP = connectionSettings.SendIP;
