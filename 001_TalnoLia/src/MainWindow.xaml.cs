@@ -676,8 +676,12 @@ namespace TalnoLia {
         UpdateTrayIcon(TrayIconState.Tracking);
 
         //Update Sampling Rate on main window regarding selected sampling rate mode
-        int samplingRate = deviceInformationBuffer.SamplingRateList[e.Info.mode];
-        this.infoContent2 = String.Format(Properties.Resources.status_samplingRate, samplingRate);
+        // A mode with no rate in the last device's list, or one before any device event, leaves
+        // the line as it is.
+        if (deviceInformationBuffer != null && e.Info.mode < deviceInformationBuffer.SamplingRateList.Count) {
+          int samplingRate = deviceInformationBuffer.SamplingRateList[e.Info.mode];
+          this.infoContent2 = String.Format(Properties.Resources.status_samplingRate, samplingRate);
+        }
       }
 
       UpdateMetaDataInfoFields();
@@ -753,6 +757,9 @@ namespace TalnoLia {
       }
       catch (Exception ec) {
         RaiseExceptionEvent(ec);
+      }
+      finally {
+        eyeImageBmp.Dispose();
       }
     }
 

@@ -212,8 +212,9 @@ namespace TalnoLia.SubUserControls
 
         private void HandleTrackingStateEvent(TrackingStateEventArgs e)
         {
-            // A negative mode means there is no active sampling rate to show.
-            if (e.Info.mode < 0)
+            // A negative mode means there is no active sampling rate to show, and so does a mode
+            // with no rate in the last device's list, or no device event yet.
+            if (e.Info.mode < 0 || _device == null || e.Info.mode >= _device.SamplingRateList.Count)
             {
                 _textSamplingRate = string.Format(Loc.i18n.StatusCtrlNotDef);
             }
