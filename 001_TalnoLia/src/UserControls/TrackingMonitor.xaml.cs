@@ -298,12 +298,12 @@ namespace TalnoLia.UserControls
                     else if (args.Sample.left.basePoint.z != API.ELRuntimeAPI.getELInvalidDouble())
                     {
                         // Infer baseDistance from correct value.
-                        baseDistance = args.Sample.left.basePoint.z / 10 - dOffset;
+                        baseDistance = args.Sample.left.basePoint.z / 10 - dOffset / 2;
                     }
                     else if (args.Sample.right.basePoint.z != API.ELRuntimeAPI.getELInvalidDouble())
                     {
                         // Infer baseDistance from correct value.
-                        baseDistance = args.Sample.right.basePoint.z / 10 + dOffset;
+                        baseDistance = args.Sample.right.basePoint.z / 10 + dOffset / 2;
                     }
 
                     // A lost left eye is placed at the right eye minus leftRightDiff, a value from
