@@ -317,6 +317,7 @@ namespace TalnoLia.UserControls
 
             sp_SoftwareVersion.ToolTip = toolTip;
             sp_SoftwareVersion.Cursor = Cursors.Hand;
+            sp_SoftwareVersion.MouseLeftButtonDown -= softwareIndicatorClickHandler;
             sp_SoftwareVersion.MouseLeftButtonDown += softwareIndicatorClickHandler;
 
             string content = latestVersion == null ? Constants.OpenDownloadWebsite : Constants.SoftwareUpdateInstalled + latestVersion + Constants.ClickToOpenWebsite;
@@ -343,7 +344,7 @@ namespace TalnoLia.UserControls
             sp_SoftwareVersion.Cursor = Cursors.Hand;
             sp_SoftwareVersion.MouseLeftButtonDown += softwareIndicatorClickHandler;
 
-            string currentVersion = Constants.FirmwareUpdateInstalled + version + Constants.ClickToOpenWebsite;
+            string currentVersion = Constants.SoftwareUpdateInstalled + version + Constants.ClickToOpenWebsite;
             lbl_SoftwareUpdate.Content = currentVersion;
 
             btn_SoftwareUpdate.Visibility = Visibility.Visible;
@@ -675,9 +676,11 @@ namespace TalnoLia.UserControls
             foreach (TalnoLia.API.ELRuntimeAPIDataStructures.UnlockedFeature feature in features)
             {
                 sp_UnlockedFeatures.Visibility = Visibility.Visible;
-                // The checkbox state is set before the handlers are attached, so the initial value
-                // does not call SetFeatureEnabled. With an empty list the panel stays collapsed
-                // and no handler is attached.
+                // The checkbox state is set while the handlers are detached, so the initial value
+                // does not call SetFeatureEnabled, and each stays attached once. With an empty list
+                // the panel stays collapsed and no handler is attached.
+                cb_AllCalibrations.Checked -= new RoutedEventHandler(OnCheckChanged);
+                cb_AllCalibrations.Unchecked -= new RoutedEventHandler(OnCheckChanged);
                 cb_AllCalibrations.IsChecked = feature.enabled;
                 cb_AllCalibrations.Checked += new RoutedEventHandler(OnCheckChanged);
                 cb_AllCalibrations.Unchecked += new RoutedEventHandler(OnCheckChanged);
