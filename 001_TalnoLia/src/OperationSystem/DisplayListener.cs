@@ -90,6 +90,12 @@ namespace TalnoLia.OperationSystem
         private static extern IntPtr Win32CreateDC(string lpwszDriver, string lpwszDevice, string lpwszOutput, IntPtr lpInitData);
 
         /// <summary>
+        /// Win32 gdi: releases a device context made by CreateDC
+        /// </summary>
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteDC(IntPtr hdc);
+
+        /// <summary>
         /// Win32 user for additional displayinformation - refresh
         /// </summary>
         [DllImport("User32.dll")]
@@ -237,6 +243,7 @@ namespace TalnoLia.OperationSystem
                 // Screen.Bounds is scaled for a process that is not DPI aware.
                 var desktopWidth = GetDeviceCaps(hdcScreen, Convert.ToInt32(DeviceCap.DESKTOPHORZRES));
                 var desktopHeight = GetDeviceCaps(hdcScreen, Convert.ToInt32(DeviceCap.DESKTOPVERTRES));
+                DeleteDC(hdcScreen);
 
                 //Dpi
                 var monitorFromPoint = new Point
