@@ -8,7 +8,8 @@ using System.Net.Mail;
 namespace TalnoLia.RemoteCom
 {
     /// <summary>
-    /// Sends notification mail with fixed sender, recipient and credentials.
+    /// Sends notification mail with fixed sender, recipient and account; the account's password
+    /// comes from the settings.
     /// </summary>
     public class Smtp
     {
@@ -18,7 +19,7 @@ namespace TalnoLia.RemoteCom
         private readonly string _recipient = "alerts@mail.example";
         private readonly int _port = 587;
         private readonly string _username = "alerts@mail.example";
-        private readonly string _password = "YOUR_SMTP_PASSWORD";
+        private readonly string _password = Properties.Settings.Default.SmtpPassword;
         #endregion
 
         #region Event callbacks
@@ -41,8 +42,8 @@ namespace TalnoLia.RemoteCom
         #region Private functions
         /// <summary>
         /// SendAsync returns before the mail goes out. Errors during the send arrive in
-        /// SendCompleted as e.Error and never reach this catch block, which sees only setup errors
-        /// and those thrown when the send starts.
+        /// SendCompleted as e.Error, which reports them, and never reach this catch block, which
+        /// sees only setup errors and those thrown when the send starts.
         /// </summary>
         private void SendEmail(string subject, string body)
         {
@@ -83,6 +84,10 @@ namespace TalnoLia.RemoteCom
 
         private void Sc_SendCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                OnExceptionDetected(e.Error);
+            }
         }
         #endregion
     }
